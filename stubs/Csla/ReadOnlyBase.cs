@@ -1,0 +1,27 @@
+// Stand-in for CSLA .NET's ReadOnlyBase<T>: only the members that Talberia.Windows uses.
+using System;
+
+namespace Csla
+{
+    /// <summary>
+    /// Base of a read-only business object whose identity, for Equals and GetHashCode, is the value
+    /// that GetIdValue gives.
+    /// </summary>
+    [Serializable]
+    public abstract class ReadOnlyBase<T> where T : ReadOnlyBase<T>
+    {
+        protected abstract object GetIdValue();
+
+        public override bool Equals(object obj)
+        {
+            T other = obj as T;
+            return other != null && Equals(GetIdValue(), other.GetIdValue());
+        }
+
+        public override int GetHashCode()
+        {
+            object id = GetIdValue();
+            return id == null ? 0 : id.GetHashCode();
+        }
+    }
+}
