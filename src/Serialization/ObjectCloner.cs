@@ -7,7 +7,7 @@ namespace Talberia.Serialization
     public static class ObjectCloner
     {
         /// <summary>
-        /// Writes the object to the file as XML in the given encoding.
+        /// Writes the object to the file as XML in the given encoding; LoadCloneXml reads it back.
         /// </summary>
         public static void SaveCloneXml(object obj, string caminho, Encoding encoding)
         {
@@ -17,9 +17,6 @@ namespace Talberia.Serialization
             }
         }
 
-        /// <summary>
-        /// Reads an object of type T back from an XML file written by SaveCloneXml.
-        /// </summary>
         public static T LoadCloneXml<T>(string caminho, Encoding encoding)
         {
             using (StreamReader reader = new StreamReader(caminho, encoding))

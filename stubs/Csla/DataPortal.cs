@@ -7,10 +7,8 @@ namespace Csla
 {
     public static class DataPortal
     {
-        /// <summary>
-        /// Creates T through its non-public constructor, runs its DataPortal_Fetch(criteria) and
-        /// returns it; an exception thrown by DataPortal_Fetch reaches the caller unwrapped.
-        /// </summary>
+        // Creates T through its private constructor and runs its DataPortal_Fetch(criteria), whose
+        // exception reaches the caller unwrapped.
         public static T Fetch<T>(object criteria)
         {
             T obj = (T)Activator.CreateInstance(typeof(T), true);

@@ -3,10 +3,7 @@ using System;
 
 namespace Csla
 {
-    /// <summary>
-    /// Base of a read-only business object whose identity, for Equals and GetHashCode, is the value
-    /// that GetIdValue gives.
-    /// </summary>
+    // A read-only business object whose identity, for Equals and GetHashCode, is GetIdValue().
     [Serializable]
     public abstract class ReadOnlyBase<T> where T : ReadOnlyBase<T>
     {

@@ -1,5 +1,6 @@
 // Stand-in for Microsoft SQL Server: a TDS server on 127.0.0.1 that answers, from the logins and
 // databases of an XML file, the login, the database list and the procedures that Talberia.Windows uses.
+// Usage: mono SqlServer.exe <port, 0 for a free one, which it prints> <data file, such as servidor.xml>
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,17 +14,27 @@ namespace SqlServer
 {
     public class Servidor
     {
-        private const int TamanhoPacote = 4096;
         private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        // PRELOGIN answer: option table (token, offset and length big-endian), then VERSION,
+        // ENCRYPTION = not supported, INSTOPT, THREADID (empty) and MARS off.
+        private static readonly byte[] PreLogin = {
+            0, 0, 26, 0, 6,  1, 0, 32, 0, 1,  2, 0, 33, 0, 1,  3, 0, 34, 0, 0,  4, 0, 34, 0, 1,  0xFF,
+            16, 0, 0, 0, 0, 0,  2,  0,  0 };
 
         private readonly TcpListener _listener;
         private readonly Dictionary<string, string> _logins = new Dictionary<string, string>();
-        // Database name -> its modules (module name -> version); master has no entry.
+        private readonly List<string> _bancos = new List<string> { "master" };
+        // Each database of the file (not master) with its modules: module name -> version.
         private readonly Dictionary<string, Dictionary<string, string>> _modulos =
             new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
-        private readonly List<string> _bancos = new List<string> { "master" };
 
         public int Porta { get; private set; }
+
+        public static void Main(string[] args)
+        {
+            Console.WriteLine(new Servidor(int.Parse(args[0]), args[1]).Porta);
+            Thread.Sleep(Timeout.Infinite);
+        }
 
         public Servidor(int porta, string arquivo)
         {
@@ -43,16 +54,14 @@ namespace SqlServer
             _listener = new TcpListener(IPAddress.Loopback, porta);
             _listener.Start();
             Porta = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            new Thread(Aceitar) { IsBackground = true }.Start();
-        }
-
-        private void Aceitar()
-        {
-            while (true)
+            new Thread(() =>
             {
-                TcpClient cliente = _listener.AcceptTcpClient();
-                new Thread(() => Atender(cliente)) { IsBackground = true }.Start();
-            }
+                while (true)
+                {
+                    TcpClient cliente = _listener.AcceptTcpClient();
+                    new Thread(() => Atender(cliente)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
         }
 
         private void Atender(TcpClient cliente)
@@ -60,23 +69,26 @@ namespace SqlServer
             using (cliente)
             using (NetworkStream rede = cliente.GetStream())
             {
+                BinaryReader leitor = new BinaryReader(rede);
                 string banco = null;
-                byte tipo;
+                byte tipo = 0;
                 byte[] corpo;
                 try
                 {
-                    while (LerMensagem(rede, out tipo, out corpo))
+                    while ((corpo = LerMensagem(leitor, ref tipo)) != null)
                     {
                         MemoryStream resposta = new MemoryStream();
                         BinaryWriter w = new BinaryWriter(resposta);
+                        // A batch and an RPC start with ALL_HEADERS, whose first 4 bytes are its length.
+                        int inicio = tipo == 0x01 || tipo == 0x03 ? BitConverter.ToInt32(corpo, 0) : 0;
                         if (tipo == 0x12)
-                            PreLogin(w);
+                            w.Write(PreLogin);
                         else if (tipo == 0x10)
                             banco = Login(w, corpo);
                         else if (tipo == 0x01)
-                            Lote(w, Encoding.Unicode.GetString(corpo, BitConverter.ToInt32(corpo, 0), corpo.Length - BitConverter.ToInt32(corpo, 0)));
+                            Lote(w, Encoding.Unicode.GetString(corpo, inicio, corpo.Length - inicio));
                         else if (tipo == 0x03)
-                            Procedimento(w, banco, corpo);
+                            Procedimento(w, banco, Encoding.Unicode.GetString(corpo, inicio + 2, BitConverter.ToUInt16(corpo, inicio) * 2));
                         EnviarMensagem(rede, resposta.ToArray());
                     }
                 }
@@ -85,15 +97,6 @@ namespace SqlServer
                     // The client dropped the connection.
                 }
             }
-        }
-
-        private static void PreLogin(BinaryWriter w)
-        {
-            // Option table (token, offset and length big-endian), then VERSION, ENCRYPTION = not
-            // supported, INSTOPT, THREADID (empty) and MARS off.
-            w.Write(new byte[] {
-                0x00, 0, 26, 0, 6,  0x01, 0, 32, 0, 1,  0x02, 0, 33, 0, 1,  0x03, 0, 34, 0, 0,  0x04, 0, 34, 0, 1,  0xFF,
-                16, 0, 0, 0, 0, 0,  0x02,  0x00,  0x00 });
         }
 
         private string Login(BinaryWriter w, byte[] corpo)
@@ -135,43 +138,31 @@ namespace SqlServer
                 Erro(w, 50000, 16, string.Format("The SQL Server stand-in does not run this statement: {0}", sql));
         }
 
-        private void Procedimento(BinaryWriter w, string banco, byte[] corpo)
+        private void Procedimento(BinaryWriter w, string banco, string nome)
         {
-            int inicio = BitConverter.ToInt32(corpo, 0);
-            string nome = Encoding.Unicode.GetString(corpo, inicio + 2, BitConverter.ToUInt16(corpo, inicio) * 2);
-
             Dictionary<string, string> modulos;
             string versao;
-            if (!_modulos.TryGetValue(banco, out modulos))
-                Erro(w, 2812, 16, string.Format("Could not find stored procedure '{0}'.", nome));
-            else if (nome.Equals("_DatabaseName", StringComparison.OrdinalIgnoreCase))
+            if (_modulos.TryGetValue(banco, out modulos) && nome.Equals("_DatabaseName", StringComparison.OrdinalIgnoreCase))
                 Resultado(w, 0xFE, "Name", new List<string> { banco });
-            else if (nome.StartsWith("_") && nome.EndsWith("Version", StringComparison.OrdinalIgnoreCase)
+            else if (modulos != null && nome.StartsWith("_") && nome.EndsWith("Version", StringComparison.OrdinalIgnoreCase)
                      && modulos.TryGetValue(nome.Substring(1, nome.Length - 8), out versao))
                 Resultado(w, 0xFE, "Version", new List<string> { versao });
             else
                 Erro(w, 2812, 16, string.Format("Could not find stored procedure '{0}'.", nome));
         }
 
-        /// <summary>
-        /// A result set of one NVARCHAR column, then DONE (0xFD) or DONEPROC (0xFE) with its row count.
-        /// </summary>
+        // A result set of one NVARCHAR column, then DONE (0xFD) or DONEPROC (0xFE) with its row count.
         private static void Resultado(BinaryWriter w, byte done, string coluna, List<string> valores)
         {
-            w.Write((byte)0x81);
-            w.Write((ushort)1);
-            w.Write(0);
-            w.Write((ushort)1);
-            w.Write((byte)0xE7);
-            w.Write((ushort)512);
+            // COLMETADATA: 1 column, user type 0, nullable, NVARCHAR of 512 bytes at most.
+            w.Write(new byte[] { 0x81, 1, 0, 0, 0, 0, 0, 1, 0, 0xE7, 0, 2 });
             w.Write(Collation);
             BVarchar(w, coluna);
             foreach (string valor in valores)
             {
-                byte[] bytes = Encoding.Unicode.GetBytes(valor);
                 w.Write((byte)0xD1);
-                w.Write((ushort)bytes.Length);
-                w.Write(bytes);
+                w.Write((ushort)(valor.Length * 2));
+                w.Write(Encoding.Unicode.GetBytes(valor));
             }
             Done(w, done, 0x0010, valores.Count);
         }
@@ -200,9 +191,7 @@ namespace SqlServer
             w.Write(linhas);
         }
 
-        /// <summary>
-        /// A token whose body is preceded by its length in two bytes.
-        /// </summary>
+        // A token whose body is preceded by its length in two bytes.
         private static void Token(BinaryWriter w, byte token, Action<BinaryWriter> escrever)
         {
             MemoryStream corpo = new MemoryStream();
@@ -218,55 +207,35 @@ namespace SqlServer
             w.Write(Encoding.Unicode.GetBytes(texto));
         }
 
-        /// <summary>
-        /// A LOGIN7 string: its offset and length in characters stand at the given position.
-        /// </summary>
+        // A LOGIN7 string, whose offset and length in characters stand at the given position.
         private static string Campo(byte[] corpo, int posicao)
         {
             return Encoding.Unicode.GetString(corpo, BitConverter.ToUInt16(corpo, posicao), BitConverter.ToUInt16(corpo, posicao + 2) * 2);
         }
 
-        private static bool LerMensagem(Stream rede, out byte tipo, out byte[] corpo)
+        // Joins the packets of one message; null when the client has closed the connection.
+        private static byte[] LerMensagem(BinaryReader rede, ref byte tipo)
         {
             MemoryStream mensagem = new MemoryStream();
-            byte[] cabecalho = new byte[8];
-            tipo = 0;
-            corpo = null;
+            byte[] cabecalho;
             do
             {
-                if (!LerTudo(rede, cabecalho))
-                    return false;
-                byte[] parte = new byte[((cabecalho[2] << 8) | cabecalho[3]) - 8];
-                if (!LerTudo(rede, parte))
-                    return false;
+                cabecalho = rede.ReadBytes(8);
+                if (cabecalho.Length < 8)
+                    return null;
                 tipo = cabecalho[0];
+                byte[] parte = rede.ReadBytes(((cabecalho[2] << 8) | cabecalho[3]) - 8);
                 mensagem.Write(parte, 0, parte.Length);
             } while ((cabecalho[1] & 0x01) == 0);
-            corpo = mensagem.ToArray();
-            return true;
+            return mensagem.ToArray();
         }
 
-        private static bool LerTudo(Stream rede, byte[] destino)
-        {
-            for (int lidos = 0, n; lidos < destino.Length; lidos += n)
-            {
-                n = rede.Read(destino, lidos, destino.Length - lidos);
-                if (n == 0)
-                    return false;
-            }
-            return true;
-        }
-
+        // One packet a message: the answers here stay well below the client's packet size.
         private static void EnviarMensagem(Stream rede, byte[] corpo)
         {
-            byte pacote = 1;
-            for (int inicio = 0; inicio < corpo.Length; inicio += TamanhoPacote - 8)
-            {
-                int tamanho = Math.Min(TamanhoPacote - 8, corpo.Length - inicio);
-                bool ultimo = inicio + tamanho == corpo.Length;
-                rede.Write(new byte[] { 0x04, (byte)(ultimo ? 1 : 0), (byte)((tamanho + 8) >> 8), (byte)(tamanho + 8), 0, 0, pacote++, 0 }, 0, 8);
-                rede.Write(corpo, inicio, tamanho);
-            }
+            int tamanho = corpo.Length + 8;
+            rede.Write(new byte[] { 0x04, 0x01, (byte)(tamanho >> 8), (byte)tamanho, 0, 0, 1, 0 }, 0, 8);
+            rede.Write(corpo, 0, corpo.Length);
         }
     }
 }

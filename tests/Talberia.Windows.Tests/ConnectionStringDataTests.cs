@@ -9,26 +9,15 @@ namespace Talberia.Windows.Tests
         [Fact]
         public void FieldsGoToTheBuilderAndBack()
         {
-            ConnectionStringData dados = new ConnectionStringData
-            {
-                DataSource = "127.0.0.1,1433",
-                InitialCatalog = "Vendas",
-                UserID = "sa",
-                Password = "segredo",
-                ConnectTimeout = 30
-            };
-            SqlConnectionStringBuilder builder = dados.GetSqlConnectionStringBuilder();
-            Assert.Equal("Vendas", builder.InitialCatalog);
+            SqlConnectionStringBuilder builder = new ConnectionStringData { DataSource = "127.0.0.1,1433",
+                InitialCatalog = "Vendas", UserID = "sa", Password = "segredo", ConnectTimeout = 30 }.GetSqlConnectionStringBuilder();
+            string esperada = "Data Source=127.0.0.1,1433;Initial Catalog=Vendas;Integrated Security=False;User ID=sa;Password=segredo;Connect Timeout=30";
+            Assert.Equal(esperada, builder.ConnectionString);
 
             ConnectionStringData volta = new ConnectionStringData();
             volta.SetFromSqlConnectionStringBuilder(builder);
-            Assert.Equal(dados.DataSource, volta.DataSource);
-            Assert.Equal(dados.InitialCatalog, volta.InitialCatalog);
-            Assert.Equal(dados.UserID, volta.UserID);
-            Assert.Equal(dados.Password, volta.Password);
-            Assert.Equal(30, volta.ConnectTimeout);
+            Assert.Equal(esperada, volta.GetSqlConnectionStringBuilder().ConnectionString);
             Assert.True(volta.SqlServerSecurity);
-
             volta.SqlServerSecurity = false;
             Assert.True(volta.IntegratedSecurity);
 

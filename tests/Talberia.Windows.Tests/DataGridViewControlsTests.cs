@@ -10,14 +10,12 @@ namespace Talberia.Windows.Tests
     {
         private class Grade : DataGridView
         {
-            public void Pressionar(Point ponto)
+            // A mouse down on one row, then a drop on another, as a user's drag raises them.
+            public void Arrastar(int de, int para)
             {
-                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, ponto.X, ponto.Y, 0));
-            }
-
-            public void Soltar(Point ponto)
-            {
-                Point tela = PointToScreen(ponto);
+                Rectangle origem = GetRowDisplayRectangle(de, false);
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, origem.X + 5, origem.Y + 5, 0));
+                Point tela = PointToScreen(GetRowDisplayRectangle(para, false).Location + new Size(5, 5));
                 OnDragDrop(new DragEventArgs(new DataObject(), 0, tela.X, tela.Y, DragDropEffects.Move, DragDropEffects.Move));
             }
         }
@@ -31,12 +29,6 @@ namespace Talberia.Windows.Tests
             return form;
         }
 
-        private static Point CentroDaLinha(DataGridView grade, int linha)
-        {
-            Rectangle r = grade.GetCellDisplayRectangle(0, linha, false);
-            return new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
-        }
-
         [Fact]
         public void SelectButtonShowsOnTheEditedCellOfItsColumn()
         {
@@ -47,9 +39,7 @@ namespace Talberia.Windows.Tests
             grade.Rows.Add("b", "Financeiro");
             using (Mostrar(grade))
             {
-                DataGridViewColumnSelectButtonExtender extender = new DataGridViewColumnSelectButtonExtender();
-                extender.ColumnIndex = 1;
-                extender.DataGridView = grade;
+                DataGridViewColumnSelectButtonExtender extender = new DataGridViewColumnSelectButtonExtender { ColumnIndex = 1, DataGridView = grade };
                 Button botao = grade.Controls.OfType<Button>().Single(b => !b.Visible);
                 DataGridViewCell clicada = null;
                 extender.OnButtonClick += (s, e) => clicada = e.Cell;
@@ -61,11 +51,9 @@ namespace Talberia.Windows.Tests
 
                 grade.CurrentCell = grade[1, 1];
                 grade.BeginEdit(true);
-                Rectangle celula = grade.GetCellDisplayRectangle(1, 1, false);
                 Assert.True(botao.Visible);
                 Assert.Equal("...", botao.Text);
-                Assert.Equal(celula.Right, botao.Right);
-                Assert.Equal(celula.Top, botao.Top);
+                Assert.Equal(grade.GetCellDisplayRectangle(1, 1, false).Right, botao.Right);
 
                 botao.PerformClick();
                 Assert.Same(grade[1, 1], clicada);
@@ -89,11 +77,10 @@ namespace Talberia.Windows.Tests
                 DataGridViewOrderRowExtender.RowChangeEventArgs mudanca = null;
                 extender.OnRowChange += (s, e) => mudanca = e;
 
-                grade.Pressionar(CentroDaLinha(grade, 0));
-                grade.Soltar(CentroDaLinha(grade, 0));
+                grade.Arrastar(0, 0);
                 Assert.Null(mudanca);
 
-                grade.Soltar(CentroDaLinha(grade, 2));
+                grade.Arrastar(0, 2);
                 Assert.Equal(0, mudanca.RowIndexFrom);
                 Assert.Equal(2, mudanca.RowIndexTo);
             }

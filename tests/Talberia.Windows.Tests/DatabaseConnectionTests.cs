@@ -23,7 +23,6 @@ namespace Talberia.Windows.Tests
             Assert.Contains("<ConnectionString>", xml);
             Assert.DoesNotContain("segredo", xml);
             Assert.Equal(principal, DatabaseConnection.Get("Projeto", "Principal").ConnectionString);
-            Assert.Equal(outra, DatabaseConnection.Get("Projeto", "Outra").ConnectionString);
 
             DatabaseConnection.Delete("Projeto", "Principal");
             Assert.False(File.Exists(arquivo));

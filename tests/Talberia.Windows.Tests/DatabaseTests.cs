@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using SqlServer;
 using Talberia.Windows.UI.DatabaseControl.Core;
 using TalberiaCoreSF;
@@ -10,9 +8,7 @@ using Xunit;
 
 namespace Talberia.Windows.Tests
 {
-    /// <summary>
-    /// Jobs 7 to 10 against the SQL Server stand-in, started here with stubs/SqlServer/servidor.xml.
-    /// </summary>
+    // Jobs 7 to 10 against the SQL Server stand-in, started here with stubs/SqlServer/servidor.xml.
     public class DatabaseTests
     {
         private static readonly Servidor Servidor =
@@ -49,12 +45,8 @@ namespace Talberia.Windows.Tests
 
             Assert.Equal("", DataBaseName.GetDatabaseName(Conexao("master")).Name);
 
-            TcpListener livre = new TcpListener(IPAddress.Loopback, 0);
-            livre.Start();
-            int porta = ((IPEndPoint)livre.LocalEndpoint).Port;
-            livre.Stop();
-            Assert.Equal("", DataBaseName.GetDatabaseName(
-                string.Format("Data Source=127.0.0.1,{0};User ID=sa;Password=x;Connect Timeout=1", porta)).Name);
+            // No server listens on port 1.
+            Assert.Equal("", DataBaseName.GetDatabaseName("Data Source=127.0.0.1,1;User ID=sa;Password=x;Connect Timeout=1").Name);
         }
 
         [Fact]

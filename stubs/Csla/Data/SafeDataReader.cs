@@ -4,9 +4,7 @@ using System.Data;
 
 namespace Csla.Data
 {
-    /// <summary>
-    /// Wraps a data reader so that a NULL string column reads as an empty string.
-    /// </summary>
+    // A data reader whose NULL strings read as empty strings.
     public class SafeDataReader : IDisposable
     {
         private readonly IDataReader _dataReader;
