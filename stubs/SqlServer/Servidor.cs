@@ -142,7 +142,8 @@ namespace SqlServer
         {
             Dictionary<string, string> modulos;
             string versao;
-            if (_modulos.TryGetValue(banco, out modulos) && nome.Equals("_DatabaseName", StringComparison.OrdinalIgnoreCase))
+            _modulos.TryGetValue(banco, out modulos);
+            if (modulos != null && nome.Equals("_DatabaseName", StringComparison.OrdinalIgnoreCase))
                 Resultado(w, 0xFE, "Name", new List<string> { banco });
             else if (modulos != null && nome.StartsWith("_") && nome.EndsWith("Version", StringComparison.OrdinalIgnoreCase)
                      && modulos.TryGetValue(nome.Substring(1, nome.Length - 8), out versao))
