@@ -51,11 +51,8 @@ namespace Exemplo
             ordem.OnRowChange += (s, e) =>
             {
                 DataGridViewRow linha = grade.Rows[e.RowIndexFrom];
-                if (e.RowIndexTo >= 0)
-                {
-                    grade.Rows.Remove(linha);
-                    grade.Rows.Insert(e.RowIndexTo, linha);
-                }
+                grade.Rows.Remove(linha);
+                grade.Rows.Insert(e.RowIndexTo, linha);
             };
 
             Form form = new Form { Text = "Exemplo", Size = new Size(420, 380) };

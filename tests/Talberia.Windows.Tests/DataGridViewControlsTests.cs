@@ -15,7 +15,8 @@ namespace Talberia.Windows.Tests
             {
                 Rectangle origem = GetRowDisplayRectangle(de, false);
                 OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, origem.X + 5, origem.Y + 5, 0));
-                Point tela = PointToScreen(GetRowDisplayRectangle(para, false).Location + new Size(5, 5));
+                // -1 drops below the last row.
+                Point tela = PointToScreen(para < 0 ? new Point(5, Height - 5) : GetRowDisplayRectangle(para, false).Location + new Size(5, 5));
                 OnDragDrop(new DragEventArgs(new DataObject(), 0, tela.X, tela.Y, DragDropEffects.Move, DragDropEffects.Move));
             }
         }
@@ -78,6 +79,7 @@ namespace Talberia.Windows.Tests
                 extender.OnRowChange += (s, e) => mudanca = e;
 
                 grade.Arrastar(0, 0);
+                grade.Arrastar(0, -1);
                 Assert.Null(mudanca);
 
                 grade.Arrastar(0, 2);
@@ -110,6 +112,9 @@ namespace Talberia.Windows.Tests
                 Assert.False(segunda.ReadOnly);
                 segunda.Enabled = false;
                 Assert.True(segunda.ReadOnly);
+                // A null from a bound database column reaches the disabled cell as DBNull.
+                grade.Rows.Add(System.DBNull.Value);
+                ((EditableDataGridViewCheckBoxCell)grade[0, 2]).Visible = true;
 
                 using (Bitmap imagem = new Bitmap(grade.Width, grade.Height))
                 {

@@ -56,9 +56,9 @@ namespace Talberia.Windows.UI.DataGridViewControls
             // Get the row index of the item the mouse is below.
             rowIndexOfItemUnderMouseToDrop = _dataGridView.HitTest(clientPoint.X, clientPoint.Y).RowIndex;
 
-            // Nothing to do if the row was dropped onto itself.
-            if (rowIndexFromMouseDown == rowIndexOfItemUnderMouseToDrop) {
-                // No event is raised when the row is dropped onto its own position.
+            // Nothing to do if the row was dropped onto itself or outside any row.
+            if (rowIndexFromMouseDown == rowIndexOfItemUnderMouseToDrop || rowIndexOfItemUnderMouseToDrop == -1) {
+                // No event is raised when the row is dropped onto its own position or outside the rows.
                 return;
             }
 

@@ -133,9 +133,9 @@ namespace Talberia.Windows.UI.DataGridViewControls
                             advancedBorderStyle);
                     }
 
-                    // A null value is drawn unchecked; a non-null value must be a bool or the cast
-                    // throws.
-                    CheckBoxState state = (value != null && ((bool)value)) ?
+                    // A null or DBNull value is drawn unchecked; any other value must be a bool or
+                    // the cast throws.
+                    CheckBoxState state = (value != null && !(value is System.DBNull) && ((bool)value)) ?
                         CheckBoxState.CheckedDisabled : CheckBoxState.UncheckedDisabled;
 
                     // Draw the CheckBox glyph, centered in the cell.
