@@ -60,7 +60,7 @@ namespace Talberia.Windows.UI.WinControls
 		{
 			// Shift is excluded so that Shift+digit symbols are rejected; other modifiers still
 			// pass.
-			bool isDigit = (((e.KeyCode >= Keys.D0) && (e.KeyCode <= Keys.D9) || ((int)e.KeyCode >= (int)Keys.NumPad0) && ((int)e.KeyCode <= (int)Keys.NumPad9)) && (e.Modifiers != Keys.Shift));
+			bool isDigit = (((e.KeyCode >= Keys.D0) && (e.KeyCode <= Keys.D9) || (e.KeyCode >= Keys.NumPad0) && (e.KeyCode <= Keys.NumPad9)) && (e.Modifiers != Keys.Shift));
 			bool selectAll = ((e.KeyCode == Keys.A) && (e.Modifiers == Keys.Control));
 			bool allowedCommand = ((e.KeyCode == Keys.Z) && (e.Modifiers == Keys.Control)) ||
 								  ((e.KeyCode == Keys.X) && (e.Modifiers == Keys.Control)) ||
