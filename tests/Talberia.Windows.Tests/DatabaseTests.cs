@@ -8,7 +8,8 @@ using Xunit;
 
 namespace Talberia.Windows.Tests
 {
-    // Jobs 7 to 10 against the SQL Server stand-in, started here with stubs/SqlServer/servidor.xml.
+    // Connection test, database list, database name and module version against the SQL Server
+    // stand-in, started here with stubs/SqlServer/servidor.xml.
     public class DatabaseTests
     {
         private static readonly Servidor Servidor =
